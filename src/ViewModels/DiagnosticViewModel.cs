@@ -2,7 +2,6 @@ using log4net;
 using ALTALIX.Diver.Communication;
 using ALTALIX.Diver.Communication.GateSMessages;
 using ALTALIX.Diver.Devices;
-using ALTALIX.Diver.GateSConfigurator.Control;
 using ALTALIX.Diver.GateSConfigurator.Utilities;
 using System;
 using System.Collections.Generic;

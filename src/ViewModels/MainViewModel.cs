@@ -1,6 +1,5 @@
 using log4net;
 using Microsoft.Win32;
-using ALTALIX.Diver.GateSConfigurator.Interfaces;
 using ALTALIX.Diver.GateSConfigurator.Utilities;
 using System;
 using System.ComponentModel;
@@ -195,6 +194,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 Steps.Add(new SimpleDaemonAndFtpSettingsViewModel(this));
                 Steps.Add(new SimpleDiverNetworkSettingsViewModel(this));
                 Steps.Add(new SimpleRadioSettingsViewModel(this));
+                Steps.Add(new SimpleAPNSettingsViewModel(this));
                 Steps.Add(new WakeupSettingsViewModel(this));
 
                 Steps.Add(new FinishedViewModel(this));
@@ -231,9 +231,10 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
         /// </summary>
         private async Task NextAsync()
         {
-            // The index is taken before the commit. Only when the commit leaves the same step at
-            // the same index does the wizard advance. A commit that moved the wizard elsewhere is
-            // not stepped past.
+            // The step and its index are taken before the commit. Only when the commit leaves the
+            // same step current at the same index does the wizard advance. A commit that moved the
+            // wizard elsewhere is not stepped past.
+            var baseStep = CurrentStep;
             var baseIndex = Steps.IndexOf(CurrentStep);
             if (baseIndex == -1) return;
             // Guards against starting a second commit while the current one is still running.
@@ -243,7 +244,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
             if (result)
             {
                 var index = Steps.IndexOf(CurrentStep);
-                if (baseIndex == index)
+                if (baseIndex == index && baseStep == CurrentStep)
                 {
                     if (index < Steps.Count - 1)
                     {

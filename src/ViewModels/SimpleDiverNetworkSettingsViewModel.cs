@@ -1,7 +1,6 @@
 using log4net;
 using ALTALIX.Diver.Communication;
 using ALTALIX.Diver.Communication.GateSMessages;
-using ALTALIX.Diver.GateSConfigurator.Control;
 using ALTALIX.Diver.GateSConfigurator.Utilities;
 using System;
 using System.Collections.Generic;
@@ -63,13 +62,14 @@ public class SimpleDiverNetworkSettingsViewModel : Step
             })
             .Show("Is not a valid hex string (e.g. 1A2B)");
 
-        // The configured channel is only checked here: a missing, non-byte or out-of-range value
-        // stops construction with an exception, but the parsed value is not stored.
+        // The configured channel is checked and stored here: a missing, non-byte or out-of-range
+        // value stops construction with an exception.
         byte rc;
         if (!Byte.TryParse(ConfigurationManager.AppSettings["RadioChannel"], out rc))
             throw new ArgumentException("RadioChannel cannot be read from the config or is not off type byte");
         if (rc < 11 || rc > 26)
             throw new ArgumentException("RadioChannels valid range is 11 - 26");
+        channel = rc;
     }
 
     protected override async Task ActivateAsync()
@@ -106,7 +106,7 @@ public class SimpleDiverNetworkSettingsViewModel : Step
         UInt16 networkId = Convert.ToUInt16(NetworkId, 16);
         try
         {
-            // The channel sent is always the field value 11, whatever the config holds.
+            // The channel sent is the one from the config.
             var setReg = new SetSRParameters(networkId, channel, "", "");
             await setReg.ExecuteAsync(MainViewModel.GateS);
             if (setReg.ResponseStatus != ResponseStatus.OK)

@@ -1,0 +1,9 @@
+// Stand-in for the maker's device library and the gateway, which can't be had here.
+namespace ALTALIX.Diver.Communication
+{
+    public enum UartFrameType : byte
+    {
+        ATCommand,
+        HayesResponse
+    }
+}
