@@ -10,6 +10,11 @@ namespace ALTALIX.Diver.Communication.GateSMessages
     /// </summary>
     public abstract class CommandModeMessage
     {
+        /// <summary>
+        /// The settings that a Set message writes, by name.
+        /// </summary>
+        internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+
         public ResponseStatus ResponseStatus { get; private set; }
 
         public void Execute(DiverGate diverGate)
@@ -27,6 +32,15 @@ namespace ALTALIX.Diver.Communication.GateSMessages
             ResponseStatus = ResponseStatus.OK;
         }
 
-        internal abstract void Apply(Dictionary<string, object> settings);
+        /// <summary>
+        /// Stores the values; a Get message reads the settings instead.
+        /// </summary>
+        internal virtual void Apply(Dictionary<string, object> settings)
+        {
+            foreach (var value in Values)
+            {
+                settings[value.Key] = value.Value;
+            }
+        }
     }
 }
