@@ -305,6 +305,8 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
 				where name.Contains("USBSER")
 				select activeSerialCommRegisteryKey.GetValue(name).ToString())
 				.ToList();
+			if (activeSerialCommRegisteryKey != null)
+				activeSerialCommRegisteryKey.Close();
 
 			//Tries connecting to the serialport
 			foreach (string comPort in serialPortNames)

@@ -138,15 +138,20 @@ public class DiagnosticViewModel : Step
                 await RunAsync(() =>
                     {
                         // The AT frame only goes out in data mode; afterwards the gateway is
-                        // always put back into command mode so later commands work.
-                        if (MainViewModel.GateS.Mode != DiverGateMode.DataMode)
-                            MainViewModel.GateS.SetMode(DiverGateMode.DataMode);
-                        UARTFrame frame = new UARTFrame(UartFrameType.ATCommand, "0000000000000000", new Byte[] { (Byte)'G' });
-                        MainViewModel.GateS.Write(frame.Serialize());
-                        getSRFirmwareResponse = MainViewModel.GateS.ReadDataModeResponse(returnAddress: false);
-                        // If Write or the read throws, this line is skipped and the gateway stays
-                        // in data mode.
-                        MainViewModel.GateS.SetMode(DiverGateMode.CommandMode);
+                        // always put back into command mode so later commands work, also when
+                        // the write or the read throws.
+                        try
+                        {
+                            if (MainViewModel.GateS.Mode != DiverGateMode.DataMode)
+                                MainViewModel.GateS.SetMode(DiverGateMode.DataMode);
+                            UARTFrame frame = new UARTFrame(UartFrameType.ATCommand, "0000000000000000", new Byte[] { (Byte)'G' });
+                            MainViewModel.GateS.Write(frame.Serialize());
+                            getSRFirmwareResponse = MainViewModel.GateS.ReadDataModeResponse(returnAddress: false);
+                        }
+                        finally
+                        {
+                            MainViewModel.GateS.SetMode(DiverGateMode.CommandMode);
+                        }
                     });
 
                 // A null frame means the data-mode read produced no reply.

@@ -220,8 +220,8 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
             if (this.AdvanceMode)
             {
                 dictionary.Add("Channel", this.Channel.ToString());
-                dictionary.Add("OldKey", this.OldKey);
-                dictionary.Add("NewKey", this.NewKey);
+                dictionary.Add("OldKey", "********");       // The keys themselves are not saved to the file.
+                dictionary.Add("NewKey", "********");
             }
 
             return dictionary;

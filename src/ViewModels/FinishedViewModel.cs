@@ -75,7 +75,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 {
                     this.ConfigFileCreated = false;
                     System.Windows.Forms.MessageBox.Show("The configuration of the Diver-Gate(S) could not be saved to file.",
-                        this.MainViewModel.ApplicationName, MessageBoxButtons.YesNo, MessageBoxIcon.Error);
+                        this.MainViewModel.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
             finally

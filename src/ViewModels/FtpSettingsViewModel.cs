@@ -229,7 +229,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
             if (this.ChangeCredentials)
             {
                 dictionary.Add("Username", this.Username);
-                dictionary.Add("Password", this.Password);
+                dictionary.Add("Password", "********");     // The password itself is not saved to the file.
             }
 
             return dictionary;

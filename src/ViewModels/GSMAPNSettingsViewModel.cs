@@ -190,10 +190,10 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 Dns1 = gsmParameters.Dns1.ToString();
                 Dns2 = gsmParameters.Dns2.ToString();
 
-                // The checks run in this order: all values empty means Automatic, an exact match
-                // with the universal SIM settings means UniversalSim, and anything else is treated
-                // as Manual.
-                if (string.IsNullOrEmpty(Address) && string.IsNullOrEmpty(Dns1) && string.IsNullOrEmpty(Dns2))
+                // The checks run in this order: all values unset (an unset DNS reads as 0.0.0.0)
+                // means Automatic, an exact match with the universal SIM settings means
+                // UniversalSim, and anything else is treated as Manual.
+                if (string.IsNullOrEmpty(Address) && Dns1 == "0.0.0.0" && Dns2 == "0.0.0.0")
                 {
                     SelectedApnSettingsMode = APNSettingsMode.Automatic;
                 }

@@ -248,9 +248,13 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
             if (this.CommPortCollection.Count > 0)
             {                
                 // The first openable port is preselected. With no openable ports the collection
-                // stays empty and no port is selected here.
+                // stays empty and no port is selected.
                 this.SelectedCommPort = this.CommPortCollection[0];
-            }            
+            }
+            else
+            {
+                this.SelectedCommPort = null;
+            }
         }
 
         /// <summary>
@@ -266,6 +270,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 string totalText = String.Empty;
                 string characterBuffer = String.Empty;
                 bool isCommConfirmedConnected = false;
+                object characterBufferLock = new object();
                 //Open the COM port
                 serialPort = new SerialPort(this.SelectedCommPort);
                 serialPort.BaudRate = 115200;
@@ -309,7 +314,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                     //Add the data to the total text
                     totalText += strBuffer;
 
-                    lock (characterBuffer)
+                    lock (characterBufferLock)
                     {
                         characterBuffer += strBuffer;
                         while (true)
@@ -349,6 +354,13 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 if (!request.ResponseStatus.Equals(ALTALIX.Diver.Communication.ResponseStatus.Ok))
                 {
                     return false;
+                }
+
+                // The handler runs on a worker thread and may see the line just after the request
+                // completes, so the line is waited for up to a second.
+                for (int wait = 0; wait < 100 && !isCommConfirmedConnected; wait++)
+                {
+                    await TaskEx.Delay(10);
                 }
 
                 if (!isCommConfirmedConnected)

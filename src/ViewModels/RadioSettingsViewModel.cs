@@ -184,9 +184,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
             // We initialize CommSlot and CommSession with 30, and WakeupSession with 29
             // We do that, because if NumberOfDXTs is 1 (which is the default if everything crashes and calculations are wrong) we initialize it to those values anyways
             this.CommSlot = 30;
-            // This sets the field and not the property, so no change notification is raised for
-            // CommSession here, unlike the two lines around it.
-            this.commSession = 30;
+            this.CommSession = 30;
             this.WakeupSession = 29;
             GetSRParameters message = new GetSRParameters();
             try

@@ -420,7 +420,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                         case "SelectedProvider":
                             // A provider without a gsm section, or with no access points, ends
                             // with no access point selected.
-                            if (selectedProvider != null && SelectedProvider.gsm != null && SelectedProvider.gsm.apn.Length > 0)
+                            if (selectedProvider != null && SelectedProvider.gsm != null && SelectedProvider.gsm.apn != null && SelectedProvider.gsm.apn.Length > 0)
                                 SelectedApn = SelectedProvider.gsm.apn[0];
                             else
                                 SelectedApn = null;
@@ -441,11 +441,13 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 settings.DtdProcessing = DtdProcessing.Parse;
                 settings.ValidationType = ValidationType.DTD;
                 settings.ValidationEventHandler += (sender, args) =>log.Warn("Validation off the service provider failed",args.Exception);
-                var reader = XmlReader.Create("serviceproviders.xml", settings);
-                // The file name is relative, so it is looked up in the process's current
-                // directory.
-                var sp = new XmlSerializer(typeof(serviceproviders)).Deserialize(reader) as serviceproviders;
-                Countries = sp.country;
+                using (var reader = XmlReader.Create("serviceproviders.xml", settings))
+                {
+                    // The file name is relative, so it is looked up in the process's current
+                    // directory.
+                    var sp = new XmlSerializer(typeof(serviceproviders)).Deserialize(reader) as serviceproviders;
+                    Countries = sp.country;
+                }
             }
             catch(Exception ex)
             {
@@ -460,7 +462,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 .When(() =>
                     {
                         var address = new IPAddress(0);
-                        return Change && (Dns1 != null) && (Dns1.Count(x => (x == '.')) == 3) && (!IPAddress.TryParse(Dns1, out address));
+                        return Change && (Dns1 != null) && ((Dns1.Count(x => (x == '.')) != 3) || (!IPAddress.TryParse(Dns1, out address)));
                     })
                 .Show("Should be a valid IPv4 address (e.g. 0.0.0.0)");
             //dns2
@@ -468,7 +470,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
             .When(()=>
                 {
                     var address =new IPAddress(0);    
-                        return Change && (Dns2 != null) && (Dns2.Count(x => (x == '.')) == 3) && (!IPAddress.TryParse(Dns2, out address));
+                        return Change && (Dns2 != null) && ((Dns2.Count(x => (x == '.')) != 3) || (!IPAddress.TryParse(Dns2, out address)));
                 })
            .Show("Should be a valid IPv4 address (e.g. 0.0.0.0)");
         }
@@ -550,8 +552,9 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 CurrentDns1 = Dns1 = getGsmMessage.Dns1.ToString();
                 CurrentDns2 = Dns2 = getGsmMessage.Dns2.ToString();
 
-                // if the device already holds settings, enter manual mode so they can be edited directly
-                ManualMode = !(string.IsNullOrEmpty(CurrentAddress) && string.IsNullOrEmpty(Dns1) && string.IsNullOrEmpty(Dns2));
+                // if the device already holds settings, enter manual mode so they can be edited directly;
+                // an unset DNS reads as 0.0.0.0
+                ManualMode = !(string.IsNullOrEmpty(CurrentAddress) && Dns1 == "0.0.0.0" && Dns2 == "0.0.0.0");
             }
             catch (Exception ex)
             {

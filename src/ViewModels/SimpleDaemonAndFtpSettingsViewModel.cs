@@ -196,11 +196,11 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 { nameof(ProjectName), ProjectName }
             };
             // The username and password appear in the overview only when new credentials are to be
-            // written, in plain text.
+            // written; the password is masked, so it is not saved to the file.
             if (ChangeCredentials)
             {
                 overview.Add(nameof(Username), username);
-                overview.Add(nameof(Password), password);
+                overview.Add(nameof(Password), "********");
             }
             return overview;
         }

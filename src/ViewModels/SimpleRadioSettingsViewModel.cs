@@ -57,8 +57,10 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
         public SimpleRadioSettingsViewModel(MainViewModel mvm) : base(mvm)
         {
             // 17 is the upper limit here; with a per-DXT session of 15, for example, 17 * 15 = 255
-            // is the largest total that still fits the byte sent in CommitAsync.
+            // is the largest total that still fits the byte sent in CommitAsync. A longer session
+            // from the config lowers the limit, so the total never wraps.
             AddValidationFor(() => NumberOfDXTs).When(() => (NumberOfDXTs < 1) || (NumberOfDXTs > 17)).Show("Should be between 1 and 17");
+            AddValidationFor(() => NumberOfDXTs).When(() => NumberOfDXTs * commSession > 255).Show("Too many for the session per DXT (at most 255 seconds in all)");
 
             // Missing or non-byte config values stop construction of the step, so the field
             // initialisers above are only placeholders.
@@ -105,9 +107,9 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                     throw new Exception("Unable to read");
 
                 var commSessionTotal = getSRParameters.CommSessionDuration;
-                // The total is divided by the slot length, not by commSession, and integer
-                // division drops any remainder: 95 / 30 gives 3.
-                NumberOfDXTs = (byte)(commSessionTotal / commSlot);
+                // The total is divided by the per-DXT session that CommitAsync multiplies by, and
+                // integer division drops any remainder: 95 / 30 gives 3.
+                NumberOfDXTs = (byte)(commSessionTotal / commSession);
             }
             catch (Exception ex)
             {
@@ -135,9 +137,8 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 if (setGsmParameters.ResponseStatus != ResponseStatus.ACK)
                     throw new Exception("Unable to write GSM parameters");
 
-                // Total session = DXT count * per-DXT session, such as 4 * 30 = 120. The byte cast
-                // wraps totals above 255, and the validation above does not prevent that for every
-                // config value.
+                // Total session = DXT count * per-DXT session, such as 4 * 30 = 120. The validation
+                // above keeps the total within the byte.
                 var setSRParameters = new SetSRParameters(wakeupSession, (byte)(NumberOfDXTs * commSession) , commSlot);
                 await setSRParameters.ExecuteAsync(MainViewModel.GateS);
 
@@ -167,8 +168,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
         {
             var dict = new Dictionary<string, string>();
 
-            // Kept as an int, so the overview can show a total that the byte sent to the device
-            // would have wrapped.
+            // Kept as an int; the validation keeps it within the byte sent to the device.
             var commSessionTotal = NumberOfDXTs * commSession;
 
             dict.Add("WakeupSession", wakeupSession.ToString());

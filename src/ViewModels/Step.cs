@@ -68,20 +68,20 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                     {
                         if (!wasCurrent)
                         {
+                            // The flag changes before the awaited hook, so a change during it
+                            // neither repeats nor loses the hook; IsCurrent is raised after it.
+                            wasCurrent = true;
                             await ActivateAsync();
                         }
-                        // The flag changes and IsCurrent is raised only after the awaited hook
-                        // finishes.
-                        wasCurrent = true;
                         OnPropertyChanged(() => IsCurrent);
                     }
                     else
                     {
                         if (wasCurrent)
                         {
+                            wasCurrent = false;
                             await DeactivateAsync();
                         }
-                        wasCurrent = false;
                         OnPropertyChanged(() => IsCurrent);
                     }
                 }
