@@ -15,7 +15,7 @@ namespace ALTALIX.Diver.GateSConfigurator.Utilities
         /// </summary>
         public static object[] GetValuesAndDescriptions(Type enumType)
         {
-          var fff  = Enum.GetValues(enumType).Cast<object>()
+            return Enum.GetValues(enumType).Cast<object>()
                 .Select(value => new
                 {
                     Value = value,
@@ -25,8 +25,8 @@ namespace ALTALIX.Diver.GateSConfigurator.Utilities
                         .OfType<DescriptionAttribute>()
                         .First()
                         .Description
-                });
-            return fff.ToArray();
+                })
+                .ToArray();
         }
     }
 

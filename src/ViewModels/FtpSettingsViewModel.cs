@@ -29,7 +29,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 .Show("Cannot be null or empty");
 
             AddValidationFor(() => this.Port)
-                .When(() => (this.Port == null) || ((int)this.Port <= 0))
+                .When(() => (this.Port == null) || (this.Port <= 0))
                 .Show("Cannot be null, negative or 0");
 
             AddValidationFor(() => this.ProjectName)
@@ -77,7 +77,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
             }
             set
             {
-                if ((int?)value != (int?)this.port)
+                if (value != this.port)
                 {
                     this.port = value;
                     this.OnPropertyChanged(() => this.Port);

@@ -326,17 +326,12 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
             // For example, "10.0.0" has three parts and is rejected.
             if (splitIpAddress.Length != 4) return true;
 
-            var parsedIpAddress = new byte[splitIpAddress.Length];
-
             for (var i = 0; i < splitIpAddress.Length; ++i)
             {
-                var item = splitIpAddress[i];
-                byte parsedItem = 0;
-                if (!byte.TryParse(item, out parsedItem))
+                if (!byte.TryParse(splitIpAddress[i], out _))
                 {
                     return true;
                 }
-                parsedIpAddress[i] = parsedItem;
             }
 
             return false;

@@ -267,7 +267,6 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
             SerialPort serialPort = null;
             try
             {
-                string totalText = String.Empty;
                 string characterBuffer = String.Empty;
                 bool isCommConfirmedConnected = false;
                 object characterBufferLock = new object();
@@ -280,10 +279,6 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 serialPort.Handshake = Handshake.None;
 
                 serialPort.Open();
-
-                totalText = String.Empty;
-                characterBuffer = String.Empty;
-                isCommConfirmedConnected = false;
 
                 // The handler is attached after Open but before the request is sent, so the
                 // device's answer cannot arrive unobserved. SerialPort raises DataReceived on a
@@ -310,9 +305,6 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
 
                     // Parse the bits and internally pass onto event handler
                     strBuffer = Encoding.ASCII.GetString(buffer, 0, buffer.Length);
-
-                    //Add the data to the total text
-                    totalText += strBuffer;
 
                     lock (characterBufferLock)
                     {

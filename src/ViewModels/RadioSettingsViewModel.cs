@@ -248,7 +248,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                     // Basic mode fixes wakeup at 29 and slot at 15 and sizes the session as 15 per
                     // DXT, e.g. 17 DXTs give 255, the largest value a byte holds. That is why the
                     // DXT limit is 17.
-                    message = new SetSRParameters(wakeupSession: (byte)29, commSessionDuration: (byte)(NumberOfDXTs * 15), commSlotDuration: (byte)15);
+                    message = new SetSRParameters(wakeupSession: 29, commSessionDuration: (byte)(NumberOfDXTs * 15), commSlotDuration: 15);
                 }
                 await message.ExecuteAsync(MainViewModel.GateS);
                 if (message.ResponseStatus != ResponseStatus.Success)
@@ -271,7 +271,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
             Dictionary<string, string> overview = null;
             // The Basic overview shows the values that CommitAsync would write in Basic mode, not
             // the stored fields.
-            if (IsAdvanceMode is true)
+            if (IsAdvanceMode)
             {
                 overview = new Dictionary<string, string>
                 {

@@ -461,16 +461,14 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
             AddValidationFor(() => Dns1)
                 .When(() =>
                     {
-                        var address = new IPAddress(0);
-                        return Change && (Dns1 != null) && ((Dns1.Count(x => (x == '.')) != 3) || (!IPAddress.TryParse(Dns1, out address)));
+                        return Change && (Dns1 != null) && ((Dns1.Count(x => (x == '.')) != 3) || (!IPAddress.TryParse(Dns1, out _)));
                     })
                 .Show("Should be a valid IPv4 address (e.g. 0.0.0.0)");
             //dns2
             AddValidationFor(()=>Dns2)
             .When(()=>
                 {
-                    var address =new IPAddress(0);    
-                        return Change && (Dns2 != null) && ((Dns2.Count(x => (x == '.')) != 3) || (!IPAddress.TryParse(Dns2, out address)));
+                        return Change && (Dns2 != null) && ((Dns2.Count(x => (x == '.')) != 3) || (!IPAddress.TryParse(Dns2, out _)));
                 })
            .Show("Should be a valid IPv4 address (e.g. 0.0.0.0)");
         }

@@ -142,8 +142,6 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
 
                     this.ProjectName = ftpPath;
                 }
-                message = null;
-               
             }
             catch (Exception e)
             {
