@@ -136,8 +136,8 @@ namespace ALTALIX.Diver.GateSConfigurator
 
         private async Task WaitForResponse(string value, int timeout = 5000)
         {
-            CancellationTokenSource cancelToken = new CancellationTokenSource();
-            var cancelationToken = cancelToken.Token;
+            CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+            var cancellationToken = cancellationTokenSource.Token;
             // Unwrap makes the awaited task the async loop itself rather than the outer task that
             // only starts it; without it the await would return as soon as the loop reached its
             // first await.
@@ -145,7 +145,7 @@ namespace ALTALIX.Diver.GateSConfigurator
             {
                 while (true)
                 {
-                    cancelationToken.ThrowIfCancellationRequested();
+                    cancellationToken.ThrowIfCancellationRequested();
                     // StartsWith, not Contains: text ahead of the prompt on the same line keeps it
                     // unmatched, and a completed line is consumed by ReadLineAsync so the prompt
                     // can reach the buffer's start.
@@ -168,14 +168,14 @@ namespace ALTALIX.Diver.GateSConfigurator
                         await TaskEx.Delay(5);
                     }
                 }
-            }, cancelationToken).Unwrap();
+            }, cancellationToken).Unwrap();
 
             if (timeout > 0)
             {
                 // Cancellation only takes effect at ThrowIfCancellationRequested at the top of
                 // each pass, so a wait can run past the timeout by one poll or one ReadLineAsync.
                 // A timeout of 0 or less means wait indefinitely.
-                cancelToken.CancelAfter(timeout);
+                cancellationTokenSource.CancelAfter(timeout);
             }
 
             try
@@ -194,21 +194,21 @@ namespace ALTALIX.Diver.GateSConfigurator
 
         private async Task WaitForLineResponse(string value, int timeout = 5000)
         {
-            CancellationTokenSource cancelToken = new CancellationTokenSource();
-            var cancelationToken = cancelToken.Token;
+            CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+            var cancellationToken = cancellationTokenSource.Token;
             var task = Task.Factory.StartNew(async () =>
             {
                 do
                 {
-                    cancelationToken.ThrowIfCancellationRequested();
+                    cancellationToken.ThrowIfCancellationRequested();
                 } while (
                     !(await ReadLineAsync(timeout)).Equals(value,
                         StringComparison.InvariantCultureIgnoreCase));
-            }, cancelationToken).Unwrap();
+            }, cancellationToken).Unwrap();
 
             if (timeout > 0)
             {
-                cancelToken.CancelAfter(timeout);
+                cancellationTokenSource.CancelAfter(timeout);
             }
 
             try
@@ -272,21 +272,21 @@ namespace ALTALIX.Diver.GateSConfigurator
 
         private async Task<string> ReadLineAsync(int timeout = 5000)
         {
-            CancellationTokenSource cancelToken = new CancellationTokenSource();
-            var cancelationToken = cancelToken.Token;
+            CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+            var cancellationToken = cancellationTokenSource.Token;
             var task = Task.Factory.StartNew(async () =>
             {
                 while (!ContainsLine)
                 {
-                    cancelationToken.ThrowIfCancellationRequested();
+                    cancellationToken.ThrowIfCancellationRequested();
                     UpdateExisting();
                     await TaskEx.Delay(5);
                 }
-            }, cancelationToken).Unwrap();
+            }, cancellationToken).Unwrap();
 
             if (timeout > 0)
             {
-                cancelToken.CancelAfter(timeout);
+                cancellationTokenSource.CancelAfter(timeout);
             }
 
             try

@@ -247,17 +247,17 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                         // IPAddress.TryParse sets its out value to null when parsing fails, so the
                         // starting value is overwritten either way. An empty or invalid entry is
                         // then sent as 0.0.0.0.
-                        var parser = new IPAddress(0);
-                        IPAddress.TryParse(Dns1, out parser);
-                        if (parser == null)
-                            parser = IPAddress.Parse("0.0.0.0");
-                        var parser2 = new IPAddress(0);
-                        IPAddress.TryParse(Dns2, out parser2);
-                        if (parser2 == null)
-                            parser2 = IPAddress.Parse("0.0.0.0");
+                        var dns1Address = new IPAddress(0);
+                        IPAddress.TryParse(Dns1, out dns1Address);
+                        if (dns1Address == null)
+                            dns1Address = IPAddress.Parse("0.0.0.0");
+                        var dns2Address = new IPAddress(0);
+                        IPAddress.TryParse(Dns2, out dns2Address);
+                        if (dns2Address == null)
+                            dns2Address = IPAddress.Parse("0.0.0.0");
                         // Null text fields are sent as empty strings.
                         parameters = new SetGSMParameters(Address ?? string.Empty, Username ?? string.Empty, Password ?? string.Empty,
-                                                          parser, parser2);
+                                                          dns1Address, dns2Address);
                         break;
                     default:
                         break;

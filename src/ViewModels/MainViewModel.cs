@@ -155,7 +155,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                                               });
 
             // Previous is refused after the finish step is reached and on the first step.
-            PreviousCommand = new DelegateCommand(param => PreviousAsync(),
+            PreviousCommand = new DelegateCommand(param => Previous(),
                                                   obj =>
                                                   {
                                                       if (isDone) return false;
@@ -280,7 +280,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
         /// <summary>
         /// Command executed when Previous button is pressed
         /// </summary>
-        private void PreviousAsync()
+        private void Previous()
         {
             if (isDone) return;
 
