@@ -59,7 +59,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 // Try and read the configuration from the gate
                 this.IsBusy = true;
 
-                this.NetworkId = (4660).ToString("X").PadLeft(4, '0');      // 1234
+                this.NetworkId = (0x1234).ToString("X").PadLeft(4, '0');
                 this.Channel = 11;
                 this.OldKey = String.Empty;     // Empty as the old key is not saved on the Gate
                 this.NewKey = String.Empty;     // Empty as the new key is not saved on the Gate

@@ -483,7 +483,7 @@ namespace ALTALIX.Diver.GateSConfigurator.ViewModels
                 ResetApnFields();
                 if (SelectedApn != null)
                 {
-                    if ((true != automaticApn) && (true != manualMode))
+                    if (!automaticApn && !manualMode)
                         {
                         Address = SelectedApn.value;
                         Username = SelectedApn.username;
